@@ -1,0 +1,10 @@
+namespace SysazoDDCPro
+{
+    public enum EClassificationStatus
+    {
+        Declassify,
+        Classify,
+        Reclassify,
+        None
+    }
+}
