@@ -158,7 +158,6 @@ namespace RealTimeServer
                 List<string> ExcludeFileExtention = new List<string>();
                 List<string> IncludeWildCard = new List<string>();
                 List<string> ExcludeWildCard = new List<string>();
-                List<string> NotSupportedFileExtention = new List<string>();
                 string WildCardString = "&?[]!-#*%";
 
                 List<Pattern> IRegexProfileCollection = new List<Pattern>();
