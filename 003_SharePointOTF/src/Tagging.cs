@@ -316,7 +316,7 @@ namespace SharePointOTF
             if (listItem.File.Name == strfileName)
             {
                 // A null value in this column throws here rather than returning an empty string.
-                strResult = listItem["SysazoSPDDC"].ToString();
+                strResult = listItem["LSTag1"].ToString();
             }
             context.Load(listItem);
             ExecuteQueryWithIncrementalRetry(context, 5, 30000, "GetTaxonomyField4");
