@@ -11,7 +11,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using OfficeDevPnP.Core.Entities;
 using System.Data.OleDb;
 using System.Data;
 using Microsoft.SharePoint.Client;
@@ -21,12 +20,8 @@ using System.Net.Http;
 using System.Security;
 using System.Threading;
 using System.Reflection;
-using DAL;
-using DAL.AlertConfiguration;
-using OfficeDevPnP.Core;
 using System.ComponentModel;
 using System.Xml.Serialization;
-using Aspose.Note;
 
 
 namespace SharePointOTF
