@@ -127,6 +127,9 @@ namespace RealTimeServer
         [DllImport("advapi32.DLL", SetLastError = true)]
         public static extern int LogonUser(string lpszUsername, string lpszDomain, string lpszPassword, int dwLogonType, int dwLogonProvider, ref IntPtr phToken);
 
+        [DllImport("kernel32.dll", SetLastError = true)]
+        public static extern bool CloseHandle(IntPtr hObject);
+
 
         #region Method
 
@@ -288,7 +291,8 @@ namespace RealTimeServer
                 }
                 catch
                 {
-
+                    // The outer catch logs the error and reports it in ErrorString.
+                    throw;
                 }
 
                 ObjSQLiteHelper.BeginTransaction();
@@ -470,8 +474,6 @@ namespace RealTimeServer
 
                     m_FSAShareInfo.ServerName = ObjProfile.Dataset.Sharefolders[Count1].Server;
 
-                    m_FSAShareInfo.SharePath = ObjProfile.Dataset.Sharefolders[Count1].FolderPath;
-
                     if (!bIsExceptionoccured)
                     {
                         try
@@ -532,7 +534,7 @@ namespace RealTimeServer
                             {
                                 WriteErrorLog("Exception in Get Top Record Id: " + exx.Message, "", m_LogFolderpath);
                                 Thread.Sleep(6000);
-                                StartRealTimeServer(ObjProfile, m_FSADBInfo, ProfileID);
+                                return StartRealTimeServer(ObjProfile, m_FSADBInfo, ProfileID);
                             }
 
                             m_bIsFSAMainSQLRunning = false;
@@ -684,6 +686,8 @@ namespace RealTimeServer
                                                 WriteErrorLog("Not able to communicate with " + SharepathSplit + " Error Code " + ErrorCode.ToString(), "", m_LogFolderpath);
                                             }
                                             WriteErrorLog(m_IFSAShareInfo[Count].ServerIP + @"\" + SharepathSplit + "  Error Code : " + ErrorCode.ToString() + ErrorDetails.strErrorMessage, "", m_LogFolderpath);
+                                            context.Undo();
+                                            CloseHandle(userHandle);
                                             continue;
                                         }
                                     }
@@ -1069,7 +1073,12 @@ namespace RealTimeServer
                         }
 
                         //To check in the file narrow scans file list, if any matches it returns
-                        if (NotSupportedFileExtention.Contains(objFileInfo.ObjFileInfo.Extension))
+                        bool bIsNotSupported;
+                        lock (NotSupportedFileExtention)
+                        {
+                            bIsNotSupported = NotSupportedFileExtention.Contains(objFileInfo.ObjFileInfo.Extension);
+                        }
+                        if (bIsNotSupported)
                         {
                             lock (Locker_FailedFilesCount)
                             {
@@ -1144,6 +1153,7 @@ namespace RealTimeServer
                                         }
                                     }
                                 }
+                                ReadData(sText, IRegexProfileCollection, IStringProfileCollection, ICaseStringProfileCollection, ref iMatchCount, ref ErrorDetails);
                             }
                         }
                         else
@@ -1169,7 +1179,10 @@ namespace RealTimeServer
                                         ErrorDetails.bIsSuccess = false;
                                         ErrorDetails.strErrorMessage = Ex.Message;
 
-                                        NotSupportedFileExtention.Add(objFileInfo.ObjFileInfo.Extension);
+                                        lock (NotSupportedFileExtention)
+                                        {
+                                            NotSupportedFileExtention.Add(objFileInfo.ObjFileInfo.Extension);
+                                        }
 
                                         lock (Locker_FailedFilesCount)
                                         {
@@ -1852,6 +1865,7 @@ namespace RealTimeServer
                     oReader.Dispose();
                 }
 
+                archive.Dispose();
                 archive = ZipFile.OpenRead(filePath);
                 IEnumerable<ZipArchiveEntry> list1 = archive.Entries.Where(b => b.FullName == loc);
 
@@ -2011,10 +2025,11 @@ namespace RealTimeServer
             int i = 0;
             MemoryStream memStream = new MemoryStream();
             StringBuilder sbEntryText = new StringBuilder();
+            ZipArchive archive = null;
             try
             {
                 //Iterate over all the entries
-                ZipArchive archive = ZipFile.OpenRead(strFileName);
+                archive = ZipFile.OpenRead(strFileName);
                 var list3 = from b in archive.Entries
                             where (b.FullName.Contains("ppt/slides") && b.FullName.EndsWith(".xml"))
                             select b;
@@ -2054,6 +2069,10 @@ namespace RealTimeServer
             {
                 ObjErrorDetails.bIsSuccess = false;
                 ObjErrorDetails.strErrorMessage = Ex.Message;
+                if (archive != null)
+                {
+                    archive.Dispose();
+                }
             }
         }
 
@@ -2589,6 +2608,7 @@ namespace RealTimeServer
                 if (dr.HasRows == true)
                 {
                     m_FailedSQLiteTOMainDBDataTable.Load(dr);
+                    dr.Close();
 
                     int iRowCount = m_FailedSQLiteTOMainDBDataTable.Rows.Count;
 
@@ -2624,6 +2644,7 @@ namespace RealTimeServer
                         return bStatus = true;
                     }
                 }
+                dr.Close();
             }
             catch (Exception ex)
             {
@@ -3068,7 +3089,7 @@ namespace RealTimeServer
 
                 if (bFSADBChange)
                 {
-                    File.Create(m_ProfileFolderpath + m_FSADBChange);
+                    File.Create(m_ProfileFolderpath + m_FSADBChange).Dispose();
                     WriteErrorLog("bFSADBChange : " + bFSADBChange, "", m_LogFolderpath);
                 }
 
