@@ -97,6 +97,7 @@ namespace Tests
             Assert.Equal(4, new List<Field>(m_Context.Web.Fields).Count);
             Assert.Equal(8, new List<Field>(m_List.Fields).Count);
             Assert.True(m_Tagging.ListFieldExists("LSTag1", m_List, m_Context));
+            Assert.False(m_Tagging.ListFieldExists("LSTag5", m_List, m_Context));
         }
 
         [Fact]

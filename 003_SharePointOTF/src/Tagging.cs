@@ -138,7 +138,7 @@ namespace SharePointOTF
                     // Update would stamp the current account and time, so Modified and Editor are
                     // set back from objModifyDetails in the same request before it is sent.
                     listItem["Modified"] = objModifyDetails.ByTime;
-                    listItem.FieldValues["Editor"] = objModifyDetails.ByName;
+                    listItem["Editor"] = objModifyDetails.ByName;
                     listItem["LSTag1"] = StrXMLTagNamesPatterns;
                     listItem["LSTag2"] = "*" + strProfileCheckSum + ";";
                     listItem["LSTag3"] = "*" + strLastModifyTime + ";";
@@ -677,8 +677,9 @@ namespace SharePointOTF
         
         #region Check If field exist in List 
         /// <summary>
-        /// Returns true exactly when loading the list's field collection reports Success through
-        /// the retry helper, and false for any other result or any exception.
+        /// Returns true when loading the list's field collection reports Success through the retry
+        /// helper and a field has TagfieldNames as its internal name, and false otherwise or on any
+        /// exception.
         /// </summary>
         public bool ListFieldExists(string TagfieldNames, List list, ClientContext clientContext)
         {
@@ -688,7 +689,7 @@ namespace SharePointOTF
                 clientContext.Load(list.Fields);
                 string Result = ExecuteQueryWithIncrementalRetry((clientContext), 5, 30000, "ListFieldExists1");
                 if (Result == "Success")
-                    return true;
+                    return fields.Any(f => f.InternalName == TagfieldNames);
                 else
                     return false;
             }
@@ -871,10 +872,10 @@ namespace SharePointOTF
             string strPatternName = string.Empty;
             foreach (var pattern in mapPatternCollection)
             {
-                strPatternName = strPatternName + "<p><n>" + pattern.Key + "</n><rl>" + pattern.Value.RiskLevel.ToString() + "</rl><c>" + pattern.Value.count.ToString() + "</c><cn>" + pattern.Value.Confidence.ToString() + "</cn><mv>" + pattern.Value.Monetary.ToString() + "</mv>";
+                strPatternName = strPatternName + "<p><n>" + new System.Xml.Linq.XText(pattern.Key).ToString() + "</n><rl>" + pattern.Value.RiskLevel.ToString() + "</rl><c>" + pattern.Value.count.ToString() + "</c><cn>" + pattern.Value.Confidence.ToString() + "</cn><mv>" + pattern.Value.Monetary.ToString() + "</mv>";
                 if (bForDB == true)
                 {
-                    strPatternName = strPatternName + "<t>" + pattern.Value.TemplateNames + "</t>";
+                    strPatternName = strPatternName + "<t>" + new System.Xml.Linq.XText(pattern.Value.TemplateNames ?? "").ToString() + "</t>";
                 }
                 strPatternName = strPatternName + "</p>";
             }
@@ -957,11 +958,12 @@ namespace SharePointOTF
         {
             string strResult = string.Empty;
             int count1 = 0;
+            ClientContext context = null;
             try
             {
                 NetworkCredential Cred1 = new NetworkCredential("administrator", "<password>", "EXAMPLEDOMAIN");
                 string ssiteCollectionName = "http://sharepoint.example:1856/";
-                ClientContext context = new ClientContext(ssiteCollectionName);
+                context = new ClientContext(ssiteCollectionName);
                 context.Credentials = Cred1;
                 context.AuthenticationMode = ClientAuthenticationMode.Default;
                 // The handler adds its header to every request this context sends.
@@ -1007,13 +1009,16 @@ namespace SharePointOTF
                     }
                 }
 
-                // Sends the Update queued for the matching item; the context is disposed only when
-                // nothing before this point threw.
+                // Sends the Update queued for the matching item.
                 context.ExecuteQuery();
                 context.Dispose();
             }
             catch (Exception)
             {
+                if (context != null)
+                {
+                    context.Dispose();
+                }
             }
 
             return strResult;
