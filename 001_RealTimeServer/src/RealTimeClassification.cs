@@ -218,7 +218,7 @@ namespace RealTimeServer
                     bool bCentralReadDBInfo = ReadCentralDBInfo(m_DllFolderPath + "\\dbinfo.dat");
                     bool bCentralMakeSQLConnection = MakeSQLConnectionCentralDB(m_CentralDBInfo);
                     bool bCentralCheckErrorTableExistance = CheckErrorTableExistance();
-                    if (bCentralReadDBInfo && bCentralMakeSQLConnection != false && bCentralCheckErrorTableExistance)
+                    if (bCentralReadDBInfo && bCentralMakeSQLConnection && bCentralCheckErrorTableExistance)
                     {
                         m_bIsCentralMainSQLRunning = true;
                     }
@@ -333,9 +333,9 @@ namespace RealTimeServer
                 //To see modify selection in classifyall
                 if (ObjProfile.FileMask.Mode == "Include Selected")
                 {
-                    ObjProfile.FileMask.Masks.FileTypes = ((IEnumerable<string>)ObjProfile.FileMask.Masks.FileTypes).Where(s => !string.IsNullOrWhiteSpace(s)).Distinct().ToList();
+                    ObjProfile.FileMask.Masks.FileTypes = ObjProfile.FileMask.Masks.FileTypes.Where(s => !string.IsNullOrWhiteSpace(s)).Distinct().ToList();
                     IncludeWildCard = ObjProfile.FileMask.Masks.FileTypes.FindAll(x => !(x.IndexOfAny(WildCardString.ToCharArray(), 1) == -1));
-                    for (int i = 0; i < ((IEnumerable<string>)ObjProfile.FileMask.Masks.FileTypes).Count(); i++)
+                    for (int i = 0; i < ObjProfile.FileMask.Masks.FileTypes.Count(); i++)
                     {
                         if (ObjProfile.FileMask.Masks.FileTypes[i].StartsWith("*."))
                         {
@@ -356,7 +356,7 @@ namespace RealTimeServer
                 else if (ObjProfile.FileMask.Mode == "Exclude Selected")
                 {
                     ExcludeWildCard = ObjProfile.FileMask.Masks.FileTypes.FindAll(x => !(x.IndexOfAny(WildCardString.ToCharArray(), 1) == -1));
-                    for (int i = 0; i < ((IEnumerable<string>)ObjProfile.FileMask.Masks.FileTypes).Count(); i++)
+                    for (int i = 0; i < ObjProfile.FileMask.Masks.FileTypes.Count(); i++)
                     {
                         if (ObjProfile.FileMask.Masks.FileTypes[i].StartsWith("*."))
                         {
@@ -387,11 +387,11 @@ namespace RealTimeServer
 
                 using (var aes = new System.Security.Cryptography.AesCryptoServiceProvider())
                 {
-                    for (int i = 0; i < ((IEnumerable<Template>)ObjProfile.Templates.TemplateList).Count(); i++)
+                    for (int i = 0; i < ObjProfile.Templates.TemplateList.Count(); i++)
                     {
-                        for (int j = 0; j < ((IEnumerable<Tag>)ObjProfile.Templates.TemplateList[i].Tags.TagList).Count(); j++)
+                        for (int j = 0; j < ObjProfile.Templates.TemplateList[i].Tags.TagList.Count(); j++)
                         {
-                            for (int k = 0; k < ((IEnumerable<Pattern>)ObjProfile.Templates.TemplateList[i].Tags.TagList[j].Patterns.PatternList).Count(); k++)
+                            for (int k = 0; k < ObjProfile.Templates.TemplateList[i].Tags.TagList[j].Patterns.PatternList.Count(); k++)
                             {
                                 if (!tempTags.Contains(ObjProfile.Templates.TemplateList[i].Tags.TagList[j].Patterns.PatternList[k].Name))
                                 {
@@ -434,7 +434,7 @@ namespace RealTimeServer
                 string shareUsername = SysazoEncryption.DecryptString(ObjProfile.Dataset.Password);
                 //To iterate threw all the shares
 
-                for (int Count1 = 0; Count1 < ((IEnumerable<Sharefolder>)ObjProfile.Dataset.Sharefolders).Count(); Count1++)
+                for (int Count1 = 0; Count1 < ObjProfile.Dataset.Sharefolders.Count(); Count1++)
                 {
                     m_FileServer = ObjProfile.Dataset.Sharefolders[Count1].Server;
 
@@ -612,7 +612,7 @@ namespace RealTimeServer
                         bool bCentralReadDBInfo = ReadCentralDBInfo(m_DllFolderPath + "\\dbinfo.dat");
                         bool bCentralMakeSQLConnection = MakeSQLConnectionCentralDB(m_CentralDBInfo);
                         bool bCentralCheckErrorTableExistance = CheckErrorTableExistance();
-                        if (bCentralReadDBInfo && bCentralMakeSQLConnection != false && bCentralCheckErrorTableExistance)
+                        if (bCentralReadDBInfo && bCentralMakeSQLConnection && bCentralCheckErrorTableExistance)
                         {
                             m_bIsCentralMainSQLRunning = true;
                         }
@@ -1618,7 +1618,7 @@ namespace RealTimeServer
                                 bool bCentralReadDBInfo = ReadCentralDBInfo(m_DllFolderPath + "\\dbinfo.dat");
                                 bool bCentralMakeSQLConnection = MakeSQLConnectionCentralDB(m_CentralDBInfo);
                                 bool bCentralCheckErrorTableExistance = CheckErrorTableExistance();
-                                if (bCentralReadDBInfo && bCentralMakeSQLConnection != false && bCentralCheckErrorTableExistance)
+                                if (bCentralReadDBInfo && bCentralMakeSQLConnection && bCentralCheckErrorTableExistance)
                                 {
                                     m_bIsCentralMainSQLRunning = true;
                                     if (!m_bSQLiteToMainDB)
@@ -1701,7 +1701,7 @@ namespace RealTimeServer
                         bool bCentralReadDBInfo = ReadCentralDBInfo(m_DllFolderPath + "\\dbinfo.dat");
                         bool bCentralMakeSQLConnection = MakeSQLConnectionCentralDB(m_CentralDBInfo);
                         bool bCentralCheckErrorTableExistance = CheckErrorTableExistance();
-                        if (bCentralReadDBInfo && bCentralMakeSQLConnection != false && bCentralCheckErrorTableExistance)
+                        if (bCentralReadDBInfo && bCentralMakeSQLConnection && bCentralCheckErrorTableExistance)
                         {
                             m_bIsCentralMainSQLRunning = true;
                             if (!m_bSQLiteToMainDB)
@@ -1856,7 +1856,7 @@ namespace RealTimeServer
                                                           select x)
                                                select (Environment.NewLine + s.Value);
 
-                    string sUnion = string.Join(Environment.NewLine, list.ToArray<string>().Select(p => p.ToString()));
+                    string sUnion = string.Join(Environment.NewLine, list);
 
                     ReadData(sUnion, IRegexProfileCollection, IStringProfileCollection, ICaseStringProfileCollection, ref iMatchCount, ref ObjErrorDetails);
 
@@ -1880,7 +1880,7 @@ namespace RealTimeServer
                     IEnumerable<string> list = from s1 in doc.Descendants(ns + "t")
                                                select (Environment.NewLine + s1.Value);
 
-                    string sUnion = string.Join(Environment.NewLine, list.ToArray<string>().Select(p => p.ToString()));
+                    string sUnion = string.Join(Environment.NewLine, list);
 
                     ReadData(sUnion, IRegexProfileCollection, IStringProfileCollection, ICaseStringProfileCollection, ref iMatchCount, ref ObjErrorDetails);
 
@@ -1915,7 +1915,7 @@ namespace RealTimeServer
                     IEnumerable<string> list = from s1 in doc.Descendants(ns + "t")
                                                select (Environment.NewLine + s1.Value);
 
-                    string sUnion = string.Join(Environment.NewLine, list.ToArray<string>().Select(p => p.ToString()));
+                    string sUnion = string.Join(Environment.NewLine, list);
 
                     ReadData(sUnion, IRegexProfileCollection, IStringProfileCollection, ICaseStringProfileCollection, ref iMatchCount, ref ObjErrorDetails);
 
@@ -1956,7 +1956,7 @@ namespace RealTimeServer
                     IEnumerable<string> list = from s1 in doc.Descendants(ns + "t")
                                                select (Environment.NewLine + s1.Value);
 
-                    string sUnion = string.Join(Environment.NewLine, list.ToArray<string>().Select(p => p.ToString()));
+                    string sUnion = string.Join(Environment.NewLine, list);
 
                     ReadData(sUnion, IRegexProfileCollection, IStringProfileCollection, ICaseStringProfileCollection, ref iMatchCount, ref ObjErrorDetails);
 
@@ -1997,7 +1997,7 @@ namespace RealTimeServer
                     IEnumerable<string> list = from s1 in doc.Descendants(ns + "p")
                                                select (Environment.NewLine + s1.Value);
 
-                    string sUnion = string.Join(Environment.NewLine, list.ToArray<string>().Select(p => p.ToString()));
+                    string sUnion = string.Join(Environment.NewLine, list);
 
                     ReadData(sUnion, IRegexProfileCollection, IStringProfileCollection, ICaseStringProfileCollection, ref iMatchCount, ref ObjErrorDetails);
 
@@ -2050,7 +2050,7 @@ namespace RealTimeServer
                     var list = from s in doc.Descendants(ns + "t")
                                select (Environment.NewLine + s.Value);
 
-                    string sUnion = string.Join(Environment.NewLine, list.ToArray<string>().Select(p => p.ToString()));
+                    string sUnion = string.Join(Environment.NewLine, list);
 
                     ReadData(sUnion, IRegexProfileCollection, IStringProfileCollection, ICaseStringProfileCollection, ref iMatchCount, ref ObjErrorDetails);
 
@@ -2099,8 +2099,8 @@ namespace RealTimeServer
                     int[] iCaseStringCount = null;
 
                     iRegexCount = IRegexProfileCollection.Select(reg => Regex.Match(Content, reg.SearchFor)).Select(reg1 => reg1.Length > 0 ? 1 : 0).ToArray();
-                    iStringCount = IStringProfileCollection.Select(reg => Regex.Match(Content, Regex.Escape((reg.SearchFor)), RegexOptions.IgnoreCase)).Select(reg1 => reg1.Length > 0 ? 1 : 0).ToArray();
-                    iCaseStringCount = ICaseStringProfileCollection.Select(reg => Regex.Match(Content, Regex.Escape((reg.SearchFor)))).Select(reg1 => reg1.Length > 0 ? 1 : 0).ToArray();
+                    iStringCount = IStringProfileCollection.Select(reg => Regex.Match(Content, Regex.Escape(reg.SearchFor), RegexOptions.IgnoreCase)).Select(reg1 => reg1.Length > 0 ? 1 : 0).ToArray();
+                    iCaseStringCount = ICaseStringProfileCollection.Select(reg => Regex.Match(Content, Regex.Escape(reg.SearchFor))).Select(reg1 => reg1.Length > 0 ? 1 : 0).ToArray();
 
                     AllMatches.AddRange(iRegexCount);
                     AllMatches.AddRange(iStringCount);
@@ -2116,13 +2116,13 @@ namespace RealTimeServer
                     int[] iCaseStringCount = null;
 
                     iRegexCount = IRegexProfileCollection.Select(reg => Regex.Matches(Content, reg.SearchFor).Count).ToArray();
-                    iStringCount = IStringProfileCollection.Select(reg => Regex.Matches(Content, Regex.Escape((reg.SearchFor)), RegexOptions.IgnoreCase).Count).ToArray();
-                    iCaseStringCount = ICaseStringProfileCollection.Select(reg => Regex.Matches(Content, Regex.Escape((reg.SearchFor)))).Select(reg1 => reg1.Count).ToArray();
+                    iStringCount = IStringProfileCollection.Select(reg => Regex.Matches(Content, Regex.Escape(reg.SearchFor), RegexOptions.IgnoreCase).Count).ToArray();
+                    iCaseStringCount = ICaseStringProfileCollection.Select(reg => Regex.Matches(Content, Regex.Escape(reg.SearchFor))).Select(reg1 => reg1.Count).ToArray();
 
                     IEnumerable<int> AllcurrentIterationMatches = iRegexCount.Concat(iStringCount).Concat(iCaseStringCount);
                     iMatchCount = iMatchCount.Zip(AllcurrentIterationMatches, (x, y) => x + y).ToArray();
 
-                    if ((int)iMatchCount.Max() > 0)
+                    if (iMatchCount.Max() > 0)
                     {
                         bIsMatched = true;
                     }
@@ -2148,7 +2148,7 @@ namespace RealTimeServer
             bool bIsMatched = false;
             try
             {
-                for (int i = 0; i < ((IEnumerable<string>)IWildcard).Count(); i++)
+                for (int i = 0; i < IWildcard.Count(); i++)
                 {
                     if (IWildcard[i].Contains("*") || IWildcard[i].Contains("?"))
                     {
@@ -2241,7 +2241,7 @@ namespace RealTimeServer
             try
             {
                 ReplacedTag = TaggedString.Replace("name", "n").Trim().Replace("pattern", "p").Trim().Replace("tag", "tg").Trim().Replace("risklevel", "rl").Trim().Replace("matchcount", "c").Trim().Replace("<ps value=\"0\">", "").Trim().Replace("<tgs value=\"0\">", "").Trim().Replace("</ps>", "").Trim().Replace("</tgs>", "").Trim().Replace("<?xml version=\"1.0\" encoding=\"utf-16\"?>", "").Trim().Replace("templates xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\" value=\"0\"", "tps").Replace("template", "tp").Replace("<patterns value=\"0\">", "").Replace("</patterns>", "").Replace(" xmlns:xsi=", "").Replace("\"http://www.w3.org/2001/XMLSchema-instance\"", "").Replace(" xmlns:xsd=", "").Replace("\"http://www.w3.org/2001/XMLSchema\"", "").Replace("value=\"0\"", "").Replace(" association=\"OR\" value=\"0\"", "").Replace(Environment.NewLine, "").Trim().Replace(" ", "");
-                for (int i = 0; i < ((IEnumerable<string>)TagsName).Count(); i++)
+                for (int i = 0; i < TagsName.Count(); i++)
                 {
                     string sourceText = TagsName[i].Replace(" ", "");
                     string targetText = TagsName[i];
@@ -2605,7 +2605,7 @@ namespace RealTimeServer
             {
                 SQLiteDataReader dr = ObjSQLiteHelper.GetDataFromSQLite("tblErrorInfo", Start, 1000, "limit");
 
-                if (dr.HasRows == true)
+                if (dr.HasRows)
                 {
                     m_FailedSQLiteTOMainDBDataTable.Load(dr);
                     dr.Close();
@@ -3110,7 +3110,7 @@ namespace RealTimeServer
                 WriteErrorLog("Checksum : " + ObjProfile.Checksum.ToString(), "", m_LogFolderpath);
                 WriteErrorLog("ClassifyNow : " + ObjProfile.ClassifyNow.ToString(), "", m_LogFolderpath);
                 WriteErrorLog("Dataset Start : ", "", m_LogFolderpath);
-                for (int Count = 0; Count < ((IEnumerable<Sharefolder>)ObjProfile.Dataset.Sharefolders).Count(); Count++)
+                for (int Count = 0; Count < ObjProfile.Dataset.Sharefolders.Count(); Count++)
                 {
                     WriteErrorLog("Server : " + ObjProfile.Dataset.Sharefolders[Count].Server, "", m_LogFolderpath);
                     WriteErrorLog("FolderPath : " + ObjProfile.Dataset.Sharefolders[Count].FolderPath, "", m_LogFolderpath);
@@ -3125,11 +3125,11 @@ namespace RealTimeServer
                 WriteErrorLog("Name : " + ObjProfile.Name.ToString(), "", m_LogFolderpath);
                 WriteErrorLog("ProfileChecksum : " + ObjProfile.ProfileChecksum.ToString(), "", m_LogFolderpath);
                 WriteErrorLog("Templates : " + ObjProfile.Templates.ToString(), "", m_LogFolderpath);
-                for (int Count = 0; Count < ((IEnumerable<Template>)ObjProfile.Templates.TemplateList).Count(); Count++)
+                for (int Count = 0; Count < ObjProfile.Templates.TemplateList.Count(); Count++)
                 {
-                    for (int Count1 = 0; Count1 < ((IEnumerable<Tag>)ObjProfile.Templates.TemplateList[Count].Tags.TagList).Count(); Count1++)
+                    for (int Count1 = 0; Count1 < ObjProfile.Templates.TemplateList[Count].Tags.TagList.Count(); Count1++)
                     {
-                        for (int Count2 = 0; Count2 < ((IEnumerable<Pattern>)ObjProfile.Templates.TemplateList[Count].Tags.TagList[Count1].Patterns.PatternList).Count(); Count2++)
+                        for (int Count2 = 0; Count2 < ObjProfile.Templates.TemplateList[Count].Tags.TagList[Count1].Patterns.PatternList.Count(); Count2++)
                         {
                             if (ObjProfile.Templates.TemplateList[Count].Tags.TagList[Count1].Patterns.PatternList[Count2].Type == "Regular Expression")
                             {
@@ -3197,7 +3197,7 @@ namespace RealTimeServer
 
         private void DumpRealTimeData()
         {
-            string RTCFileName = (Path.GetRandomFileName()).Replace(".", "") + ".rtc";
+            string RTCFileName = Path.GetRandomFileName().Replace(".", "") + ".rtc";
             try
             {
                 if (!Directory.Exists(m_CacheFolderPath))
@@ -3323,13 +3323,13 @@ namespace RealTimeServer
                     {
                         string strContent = System.IO.File.ReadAllText(ObjFileInfo.FullName);
                         string[] sLines = Regex.Split(strContent, Environment.NewLine);
-                        for (int i = 0; i < ((IEnumerable<string>)sLines).Count(); i++)
+                        for (int i = 0; i < sLines.Count(); i++)
                         {
                             if (sLines[i] != "")
                             {
                                 string[] sLine = Regex.Split(sLines[i], "<LEP_RTC_SEP>");
                                 int RecordID = Convert.ToInt32(sLine.First());
-                                InsertDataInRealTimeTable(RecordID, sLine[1].ToString(), sLine.Last().ToString());
+                                InsertDataInRealTimeTable(RecordID, sLine[1], sLine.Last());
                             }
                         }
                         System.IO.File.Delete(ObjFileInfo.FullName);
