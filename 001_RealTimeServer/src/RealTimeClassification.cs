@@ -284,7 +284,7 @@ namespace RealTimeServer
                         {
                             if (m_bIsCentralMainSQLRunning)
                             {
-                                InsertDataSQLiteToMainDB(0, 1000);
+                                InsertDataSQLiteToMainDB(0, Macro.TOTALITEMTOMAINDB);
                             }
                         }
                     }
@@ -714,7 +714,7 @@ namespace RealTimeServer
                             Temp = Temp.Replace("%", "[%]");
                             Temp = Temp.Replace("_", "[_]");
 
-                            string sqlQuery = "SELECT TOP " + 100 + @" tblSysazoReportLogs.LOG_TIME_STAMP,tblSysazoReportUser.USER_NAME,REPLACE(RIGHT(tblSysazoReportPath.PATH_NAME,CHARINDEX('',REVERSE(tblSysazoReportPath.PATH_NAME))),'','') ObjectName,LEFT(tblSysazoReportPath.PATH_NAME,(LEN(tblSysazoReportPath.PATH_NAME)-CHARINDEX('',REVERSE(tblSysazoReportPath.PATH_NAME)))) ObjectPath,SysazoSensitiveDataInformation.[ContentStream],SysazoSensitiveDataInformation.[RiskLevelStream],REPLACE(tblSysazoReportOperations.OperationTitle ,'(Denied)','') as OperationTitle,tblSysazoReportEventStatus.EventStatusTitle,tblSysazoReportProcess.PROCESS_NAME,tblSysazoReportClientHost.CLIENTHOST_NAME,tblSysazoReportLogs.SECURITY_INFO,tblSysazoReportLogs.EVENT_INFO,tblSysazoReportPath.PATH_NAME,tblSysazoReportLogs.RENAME_PATH,tblSysazoReportLogs.Num FROM tblSysazoReportLogs JOIN tblSysazoReportHost ON tblSysazoReportLogs.HOST_ID=tblSysazoReportHost.HOST_ID JOIN tblSysazoReportUser ON tblSysazoReportLogs.USER_ID=tblSysazoReportUser.USER_ID JOIN tblSysazoReportPath ON tblSysazoReportLogs.PATH_ID=tblSysazoReportPath.PATH_ID JOIN tblSysazoReportProcess ON tblSysazoReportLogs.PROCESS_ID=tblSysazoReportProcess.PROCESS_ID JOIN tblSysazoReportClientHost ON tblSysazoReportLogs.CLIENTHOST_ID=tblSysazoReportClientHost.CLIENTHOST_ID JOIN tblSysazoReportEventStatus ON tblSysazoReportLogs.EVENT_STS = tblSysazoReportEventStatus.EventStatusId JOIN tblSysazoReportOperations ON tblSysazoReportLogs.EVENT_INFO =tblSysazoReportOperations.OperationId LEFT OUTER JOIN SysazoSensitiveDataInformation ON SysazoSensitiveDataInformation.[Record_id] = tblSysazoReportLogs.[Num] WHERE (HOST_NAME = @ServerIP OR HOST_IP = @ServerIP) and (NUM>@RecordID)and (EVENT_INFO='CR' OR EVENT_INFO='MD' OR EVENT_INFO='CRZ' OR EVENT_INFO='MDZ' OR EVENT_INFO='MV' OR EVENT_INFO='MVZ' OR EVENT_INFO='RE' OR EVENT_INFO='REZ')and (PATH_NAME LIKE @PathPattern OR RENAME_PATH LIKE @PathPattern)ORDER BY NUM ASC";
+                            string sqlQuery = "SELECT TOP " + Macro.RECORDCOUNT + @" tblSysazoReportLogs.LOG_TIME_STAMP,tblSysazoReportUser.USER_NAME,REPLACE(RIGHT(tblSysazoReportPath.PATH_NAME,CHARINDEX('',REVERSE(tblSysazoReportPath.PATH_NAME))),'','') ObjectName,LEFT(tblSysazoReportPath.PATH_NAME,(LEN(tblSysazoReportPath.PATH_NAME)-CHARINDEX('',REVERSE(tblSysazoReportPath.PATH_NAME)))) ObjectPath,SysazoSensitiveDataInformation.[ContentStream],SysazoSensitiveDataInformation.[RiskLevelStream],REPLACE(tblSysazoReportOperations.OperationTitle ,'(Denied)','') as OperationTitle,tblSysazoReportEventStatus.EventStatusTitle,tblSysazoReportProcess.PROCESS_NAME,tblSysazoReportClientHost.CLIENTHOST_NAME,tblSysazoReportLogs.SECURITY_INFO,tblSysazoReportLogs.EVENT_INFO,tblSysazoReportPath.PATH_NAME,tblSysazoReportLogs.RENAME_PATH,tblSysazoReportLogs.Num FROM tblSysazoReportLogs JOIN tblSysazoReportHost ON tblSysazoReportLogs.HOST_ID=tblSysazoReportHost.HOST_ID JOIN tblSysazoReportUser ON tblSysazoReportLogs.USER_ID=tblSysazoReportUser.USER_ID JOIN tblSysazoReportPath ON tblSysazoReportLogs.PATH_ID=tblSysazoReportPath.PATH_ID JOIN tblSysazoReportProcess ON tblSysazoReportLogs.PROCESS_ID=tblSysazoReportProcess.PROCESS_ID JOIN tblSysazoReportClientHost ON tblSysazoReportLogs.CLIENTHOST_ID=tblSysazoReportClientHost.CLIENTHOST_ID JOIN tblSysazoReportEventStatus ON tblSysazoReportLogs.EVENT_STS = tblSysazoReportEventStatus.EventStatusId JOIN tblSysazoReportOperations ON tblSysazoReportLogs.EVENT_INFO =tblSysazoReportOperations.OperationId LEFT OUTER JOIN SysazoSensitiveDataInformation ON SysazoSensitiveDataInformation.[Record_id] = tblSysazoReportLogs.[Num] WHERE (HOST_NAME = @ServerIP OR HOST_IP = @ServerIP) and (NUM>@RecordID)and (EVENT_INFO='CR' OR EVENT_INFO='MD' OR EVENT_INFO='CRZ' OR EVENT_INFO='MDZ' OR EVENT_INFO='MV' OR EVENT_INFO='MVZ' OR EVENT_INFO='RE' OR EVENT_INFO='REZ')and (PATH_NAME LIKE @PathPattern OR RENAME_PATH LIKE @PathPattern)ORDER BY NUM ASC";
 
                             List<FSADataCollection> Files1 = new List<FSADataCollection>();
                             List<FileInfo> FilesLogicalPath = new List<FileInfo>();
@@ -924,7 +924,7 @@ namespace RealTimeServer
                     ObjSQLiteHelper.BeginTransaction();
                     if (m_bIsCentralMainSQLRunning)
                     {
-                        InsertDataSQLiteToMainDB(0, 1000);
+                        InsertDataSQLiteToMainDB(0, Macro.TOTALITEMTOMAINDB);
                     }
 
 
@@ -1129,7 +1129,7 @@ namespace RealTimeServer
                         else if (objFileInfo.ObjFileInfo.Extension == ".txt")
                         {
                             string sText = "";
-                            if (objFileInfo.ObjFileInfo.Length < 105730000)
+                            if (objFileInfo.ObjFileInfo.Length < Macro.ONETIMEPROCESSFILESIZEINKB)
                             {
                                 using (var txtReader = new StreamReader(objFileInfo.ObjFileInfo.FullName))
                                 {
@@ -1146,7 +1146,7 @@ namespace RealTimeServer
                                     while ((line = objReader.ReadLine()) != null)
                                     {
                                         sText = sText + line;
-                                        if (sText.Length > 105730000)
+                                        if (sText.Length > Macro.CHUNKFILESIZEINKB)
                                         {
                                             ReadData(sText, IRegexProfileCollection, IStringProfileCollection, ICaseStringProfileCollection, ref iMatchCount, ref ErrorDetails);
                                             sText = "";
@@ -2298,7 +2298,7 @@ namespace RealTimeServer
             {
                 if (Value.Length > 0)
                 {
-                    if (Value.Length < 105730000)
+                    if (Value.Length < Macro.ONETIMEPROCESSFILESIZEINKB)
                     {
                         if (ClassifyinChunks(Value, "", IRegexProfileCollection, IStringProfileCollection, ICaseStringProfileCollection, ref iMatchCount, ref ObjErrorDetails))
                         {
@@ -2312,7 +2312,7 @@ namespace RealTimeServer
                         string[] sLines = Regex.Split(Value, Environment.NewLine);
                         for (int i = 0; i < sLines.Count(); i++)
                         {
-                            if (ContentString.Length < 105730000)
+                            if (ContentString.Length < Macro.CHUNKFILESIZEINKB)
                             {
                                 ContentString = ContentString + sLines[i];
                             }
@@ -2603,7 +2603,7 @@ namespace RealTimeServer
 
             try
             {
-                SQLiteDataReader dr = ObjSQLiteHelper.GetDataFromSQLite("tblErrorInfo", Start, 1000, "limit");
+                SQLiteDataReader dr = ObjSQLiteHelper.GetDataFromSQLite("tblErrorInfo", Start, Macro.TOTALITEMTOMAINDB, "limit");
 
                 if (dr.HasRows)
                 {
@@ -2617,8 +2617,8 @@ namespace RealTimeServer
                         if (BulkErrorInfoInsertInMainDB(m_FailedSQLiteTOMainDBDataTable))
                         {
                             ObjSQLiteHelper.DeleteDataFromSQLite("tblErrorInfo", iRowCount);
-                            Start = Start + 1000;
-                            InsertDataSQLiteToMainDB(Start, 1000);
+                            Start = Start + Macro.TOTALITEMTOMAINDB;
+                            InsertDataSQLiteToMainDB(Start, Macro.TOTALITEMTOMAINDB);
 
                             bStatus = true;
                         }
@@ -3037,7 +3037,7 @@ namespace RealTimeServer
                 while (m_bIsThreadRunning)
                 {
                     Thread.Sleep(300000);
-                    InsertDataSQLiteToMainDB(0, 1000);
+                    InsertDataSQLiteToMainDB(0, Macro.TOTALITEMTOMAINDB);
                     ObjSQLiteHelper.CommitTransaction();
                     ObjSQLiteHelper.BeginTransaction();
                 }
