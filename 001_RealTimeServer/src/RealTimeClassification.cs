@@ -1316,7 +1316,7 @@ namespace RealTimeServer
                                     WriteErrorLog("Insert Data in Waiting List : ", "", m_LogFolderpath);
                                     iLocalFileCount = 0;
 
-                                    string result = SqlHelper.CommitToFile(strInterimFileContent);
+                                    SqlHelper.CommitToFile(strInterimFileContent);
 
                                     strInterimFileContent = string.Empty;
 
@@ -1395,7 +1395,7 @@ namespace RealTimeServer
                 if (!string.IsNullOrEmpty(strInterimFileContent))
                 {
                     UpdateRealTimeData();
-                    String ResultCommon = SqlHelper.CommitToFile(strInterimFileContent);
+                    SqlHelper.CommitToFile(strInterimFileContent);
 
                     strInterimFileContent = string.Empty;
 
@@ -1494,7 +1494,6 @@ namespace RealTimeServer
             }
             catch (Exception ex)
             {
-                string error = ex.Message;
                 return uncPath;
             }
         }
@@ -2022,9 +2021,6 @@ namespace RealTimeServer
         /// <param name="IStringProfileCollection">It contains list of string pattern names</param>
         public void ParsePPT(string strFileName, List<Pattern> IRegexProfileCollection, List<Pattern> IStringProfileCollection, List<Pattern> ICaseStringProfileCollection, ref int[] iMatchCount, ref ErrorDetail ObjErrorDetails)
         {
-            int i = 0;
-            MemoryStream memStream = new MemoryStream();
-            StringBuilder sbEntryText = new StringBuilder();
             ZipArchive archive = null;
             try
             {
@@ -2036,14 +2032,11 @@ namespace RealTimeServer
 
                 foreach (ZipArchiveEntry entry in list3)
                 {
-                    i++;
-
                     Stream stream = entry.Open();
                     XmlTextReader oReader = new XmlTextReader(stream);
 
                     //Fetch all the FileName nodes : XmlDocument
                     XDocument doc = XDocument.Load(oReader, LoadOptions.SetBaseUri);
-                    string allText = doc.Root.Value;
 
                     //Fetch the text
                     XNamespace ns = "http://schemas.openxmlformats.org/drawingml/2006/main";
@@ -2060,9 +2053,6 @@ namespace RealTimeServer
                 }
 
                 //Dispose archive object
-                memStream.Dispose();
-                sbEntryText.Clear();
-                sbEntryText = null;
                 archive.Dispose();
             }
             catch (Exception Ex)
@@ -2201,8 +2191,7 @@ namespace RealTimeServer
 
                 patterns = iCollection.Select(o => new Pattern { MatchCount = o.MatchCount, Name = o.Name, RiskLevel = o.RiskLevel }).ToList();
 
-                IEnumerable<Pattern> Patt = patterns.Where(patt => patt.MatchCount > 0);
-                patterns = Patt.ToList();
+                patterns = patterns.Where(patt => patt.MatchCount > 0).ToList();
 
                 if (patterns.Count > 0)
                 {
@@ -2593,7 +2582,6 @@ namespace RealTimeServer
             }
             catch (Exception Ex)
             {
-                string strEx = Ex.Message;
             }
         }
 
@@ -2826,7 +2814,6 @@ namespace RealTimeServer
                     }
                     catch (Exception ex)
                     {
-                        string Error = ex.Message;
                     }
                 }
             }
@@ -2859,9 +2846,8 @@ namespace RealTimeServer
             double dFileSize = 0;
             try
             {
-                FileInfo MYfinfo = new FileInfo(str_FilePath);
-                long iByteValue = MYfinfo.Length;
-                dFileSize = iByteValue / 1024.0F / 1024.0F;
+                FileInfo ObjFileInfo = new FileInfo(str_FilePath);
+                dFileSize = ObjFileInfo.Length / 1024.0F / 1024.0F;
             }
             catch (Exception ex)
             {
