@@ -430,51 +430,51 @@ namespace RealTimeServer
                     }
                 }
 
-                bool bIsExceptionoccured = false;
-                string shareUsername = SysazoEncryption.DecryptString(ObjProfile.Dataset.Password);
+                bool bIsRecordIDRead = false;
+                string sharePassword = SysazoEncryption.DecryptString(ObjProfile.Dataset.Password);
                 //To iterate threw all the shares
 
                 for (int Count1 = 0; Count1 < ObjProfile.Dataset.Sharefolders.Count(); Count1++)
                 {
                     m_FileServer = ObjProfile.Dataset.Sharefolders[Count1].Server;
 
-                    FSAShareInfo m_FSAShareInfo = new FSAShareInfo();
+                    FSAShareInfo objFSAShareInfo = new FSAShareInfo();
 
-                    m_FSAShareInfo.DomainNameWithUserName = ObjProfile.Dataset.Username;
-                    m_FSAShareInfo.Password = shareUsername;
+                    objFSAShareInfo.DomainNameWithUserName = ObjProfile.Dataset.Username;
+                    objFSAShareInfo.Password = sharePassword;
 
                     if (ObjProfile.Dataset.Sharefolders[Count1].FolderPath.StartsWith(@"\\"))
                     {
                         if (m_ComponentType == "windows")
                         {
-                            m_FSAShareInfo.LogicalPath = GetLogicalPathFromSharePath(ObjProfile.Dataset.Sharefolders[Count1].FolderPath, ObjProfile.Dataset.Username, shareUsername);
+                            objFSAShareInfo.LogicalPath = GetLogicalPathFromSharePath(ObjProfile.Dataset.Sharefolders[Count1].FolderPath, ObjProfile.Dataset.Username, sharePassword);
                         }
                         else
                         {
-                            m_FSAShareInfo.LogicalPath = ObjProfile.Dataset.Sharefolders[Count1].FolderPath;
+                            objFSAShareInfo.LogicalPath = ObjProfile.Dataset.Sharefolders[Count1].FolderPath;
                         }
 
-                        m_FSAShareInfo.SharePath = ObjProfile.Dataset.Sharefolders[Count1].FolderPath;
+                        objFSAShareInfo.SharePath = ObjProfile.Dataset.Sharefolders[Count1].FolderPath;
                     }
                     else
                     {
                         if (m_ComponentType == "windows")
                         {
-                            m_FSAShareInfo.LogicalPath = GetLogicalPathFromSharePath(@"\\" + ObjProfile.Dataset.Sharefolders[Count1].Server + @"\" + ObjProfile.Dataset.Sharefolders[Count1].FolderPath, ObjProfile.Dataset.Username, shareUsername);
+                            objFSAShareInfo.LogicalPath = GetLogicalPathFromSharePath(@"\\" + ObjProfile.Dataset.Sharefolders[Count1].Server + @"\" + ObjProfile.Dataset.Sharefolders[Count1].FolderPath, ObjProfile.Dataset.Username, sharePassword);
                         }
                         else
                         {
-                            m_FSAShareInfo.LogicalPath = @"\\" + ObjProfile.Dataset.Sharefolders[Count1].Server + @"\" + ObjProfile.Dataset.Sharefolders[Count1].FolderPath;
+                            objFSAShareInfo.LogicalPath = @"\\" + ObjProfile.Dataset.Sharefolders[Count1].Server + @"\" + ObjProfile.Dataset.Sharefolders[Count1].FolderPath;
                         }
 
-                        m_FSAShareInfo.SharePath = @"\\" + ObjProfile.Dataset.Sharefolders[Count1].Server + @"\" + ObjProfile.Dataset.Sharefolders[Count1].FolderPath;
+                        objFSAShareInfo.SharePath = @"\\" + ObjProfile.Dataset.Sharefolders[Count1].Server + @"\" + ObjProfile.Dataset.Sharefolders[Count1].FolderPath;
                     }
 
-                    m_FSAShareInfo.ServerIP = ObjProfile.Dataset.Sharefolders[Count1].Server;
+                    objFSAShareInfo.ServerIP = ObjProfile.Dataset.Sharefolders[Count1].Server;
 
-                    m_FSAShareInfo.ServerName = ObjProfile.Dataset.Sharefolders[Count1].Server;
+                    objFSAShareInfo.ServerName = ObjProfile.Dataset.Sharefolders[Count1].Server;
 
-                    if (!bIsExceptionoccured)
+                    if (!bIsRecordIDRead)
                     {
                         try
                         {
@@ -509,20 +509,20 @@ namespace RealTimeServer
                                     {
                                         if (dr1.Read())
                                         {
-                                            bIsExceptionoccured = true;
-                                            m_FSAShareInfo.RecordID = Convert.ToInt32(string.IsNullOrEmpty(dr1["Num"].ToString()) ? "0" : dr1["Num"].ToString());
-                                            RecordID = m_FSAShareInfo.RecordID;
+                                            bIsRecordIDRead = true;
+                                            objFSAShareInfo.RecordID = Convert.ToInt32(string.IsNullOrEmpty(dr1["Num"].ToString()) ? "0" : dr1["Num"].ToString());
+                                            RecordID = objFSAShareInfo.RecordID;
 
                                             UpdateErrorOfFSATOCentralDB("", ProfileID.ToString());
                                         }
                                         else
                                         {
-                                            m_FSAShareInfo.RecordID = 0;
+                                            objFSAShareInfo.RecordID = 0;
                                         }
                                     }
                                     else
                                     {
-                                        m_FSAShareInfo.RecordID = 0;
+                                        objFSAShareInfo.RecordID = 0;
                                     }
                                 }
                                 cmd1.Dispose();
@@ -540,16 +540,16 @@ namespace RealTimeServer
                             m_bIsFSAMainSQLRunning = false;
                             WriteErrorLog("Agent unable to connect to File Server database. : " + exx.Message, "", m_LogFolderpath);
                             UpdateErrorOfFSATOCentralDB("Agent unable to connect to File Server database.", ProfileID.ToString());
-                            m_FSAShareInfo.RecordID = 0;
+                            objFSAShareInfo.RecordID = 0;
                         }
                     }
                     else
                     {
-                        m_FSAShareInfo.RecordID = RecordID;
+                        objFSAShareInfo.RecordID = RecordID;
                     }
 
-                    m_IFSAShareInfo.Add(m_FSAShareInfo);
-                    WriteErrorLog("RecordID : " + m_FSAShareInfo.RecordID.ToString(), "", m_LogFolderpath);
+                    m_IFSAShareInfo.Add(objFSAShareInfo);
+                    WriteErrorLog("RecordID : " + objFSAShareInfo.RecordID.ToString(), "", m_LogFolderpath);
                 }
 
                 WriteErrorLog("FSAShare Count : " + m_IFSAShareInfo.Count.ToString(), "", m_LogFolderpath);
@@ -625,7 +625,7 @@ namespace RealTimeServer
                     ReadRealTimeDumpData();
 
                     bool bIsRecordFound = false;
-                    int n1 = 0;
+                    int iUnchangedShareCount = 0;
                     for (int Count = 0; Count < m_IFSAShareInfo.Count(); Count++)
                     {
                         try
@@ -716,7 +716,7 @@ namespace RealTimeServer
 
                             string sqlQuery = "SELECT TOP " + Macro.RECORDCOUNT + @" tblSysazoReportLogs.LOG_TIME_STAMP,tblSysazoReportUser.USER_NAME,REPLACE(RIGHT(tblSysazoReportPath.PATH_NAME,CHARINDEX('',REVERSE(tblSysazoReportPath.PATH_NAME))),'','') ObjectName,LEFT(tblSysazoReportPath.PATH_NAME,(LEN(tblSysazoReportPath.PATH_NAME)-CHARINDEX('',REVERSE(tblSysazoReportPath.PATH_NAME)))) ObjectPath,SysazoSensitiveDataInformation.[ContentStream],SysazoSensitiveDataInformation.[RiskLevelStream],REPLACE(tblSysazoReportOperations.OperationTitle ,'(Denied)','') as OperationTitle,tblSysazoReportEventStatus.EventStatusTitle,tblSysazoReportProcess.PROCESS_NAME,tblSysazoReportClientHost.CLIENTHOST_NAME,tblSysazoReportLogs.SECURITY_INFO,tblSysazoReportLogs.EVENT_INFO,tblSysazoReportPath.PATH_NAME,tblSysazoReportLogs.RENAME_PATH,tblSysazoReportLogs.Num FROM tblSysazoReportLogs JOIN tblSysazoReportHost ON tblSysazoReportLogs.HOST_ID=tblSysazoReportHost.HOST_ID JOIN tblSysazoReportUser ON tblSysazoReportLogs.USER_ID=tblSysazoReportUser.USER_ID JOIN tblSysazoReportPath ON tblSysazoReportLogs.PATH_ID=tblSysazoReportPath.PATH_ID JOIN tblSysazoReportProcess ON tblSysazoReportLogs.PROCESS_ID=tblSysazoReportProcess.PROCESS_ID JOIN tblSysazoReportClientHost ON tblSysazoReportLogs.CLIENTHOST_ID=tblSysazoReportClientHost.CLIENTHOST_ID JOIN tblSysazoReportEventStatus ON tblSysazoReportLogs.EVENT_STS = tblSysazoReportEventStatus.EventStatusId JOIN tblSysazoReportOperations ON tblSysazoReportLogs.EVENT_INFO =tblSysazoReportOperations.OperationId LEFT OUTER JOIN SysazoSensitiveDataInformation ON SysazoSensitiveDataInformation.[Record_id] = tblSysazoReportLogs.[Num] WHERE (HOST_NAME = @ServerIP OR HOST_IP = @ServerIP) and (NUM>@RecordID)and (EVENT_INFO='CR' OR EVENT_INFO='MD' OR EVENT_INFO='CRZ' OR EVENT_INFO='MDZ' OR EVENT_INFO='MV' OR EVENT_INFO='MVZ' OR EVENT_INFO='RE' OR EVENT_INFO='REZ')and (PATH_NAME LIKE @PathPattern OR RENAME_PATH LIKE @PathPattern)ORDER BY NUM ASC";
 
-                            List<FSADataCollection> Files1 = new List<FSADataCollection>();
+                            List<FSADataCollection> ChangedFiles = new List<FSADataCollection>();
                             List<FileInfo> FilesLogicalPath = new List<FileInfo>();
 
                             IEnumerable<FSADataCollection> Files = null;
@@ -824,7 +824,7 @@ namespace RealTimeServer
                                             fileInf.UNCPath = fileInf.PATH_NAME;
                                             fileInf.ObjFileInfo = new FileInfo(fileInf.LogicalPath);
                                             FilesLogicalPath.Add(fileInf.ObjFileInfo);
-                                            Files1.Add(fileInf);
+                                            ChangedFiles.Add(fileInf);
                                         }
                                     }
                                     cmd.Dispose();
@@ -839,34 +839,34 @@ namespace RealTimeServer
                                 UpdateErrorOfFSATOCentralDB("Agent unable to connect to File Server database.", ProfileID.ToString());
                             }
 
-                            if (Files1.Count() == 0)
+                            if (ChangedFiles.Count() == 0)
                             {
                                 WriteErrorLog("If no any changes occure at " + m_IFSAShareInfo[Count].LogicalPath, "", m_LogFolderpath);
                                 WriteErrorLog("Share Path : " + m_IFSAShareInfo[Count].LogicalPath, "", m_LogFolderpath);
                                 WriteErrorLog("Record ID : " + m_IFSAShareInfo[Count].RecordID, "", m_LogFolderpath);
-                                n1++;
+                                iUnchangedShareCount++;
                             }
                             else
                             {
-                                WriteErrorLog("Total Record Found  : " + Files1.Count().ToString() + " at Share " + m_IFSAShareInfo[Count].LogicalPath, "", m_LogFolderpath);
+                                WriteErrorLog("Total Record Found  : " + ChangedFiles.Count().ToString() + " at Share " + m_IFSAShareInfo[Count].LogicalPath, "", m_LogFolderpath);
                                 bIsRecordFound = true;
 
-                                m_IFSAShareInfo[Count].RecordID = Files1.Last().Num;
-                                RecordID = Files1.Last().Num;
+                                m_IFSAShareInfo[Count].RecordID = ChangedFiles.Last().Num;
+                                RecordID = ChangedFiles.Last().Num;
 
-                                Files = Files1;
+                                Files = ChangedFiles;
 
                                 try
                                 {
                                     if (ObjProfile.FileMask.Mode == "Include Selected")
                                     {
-                                        IncludeDataFiles = Files1.Where(file => IncludeFileExtention.Contains(file.ObjFileInfo.Extension, StringComparer.OrdinalIgnoreCase));
+                                        IncludeDataFiles = ChangedFiles.Where(file => IncludeFileExtention.Contains(file.ObjFileInfo.Extension, StringComparer.OrdinalIgnoreCase));
                                         // to include files which matches with wild card
-                                        IncludeDataFiles = IncludeDataFiles.Concat(Files1.Where(file => IsMatchWildCard(IncludeWildCard, file.ObjFileInfo.Extension)));
+                                        IncludeDataFiles = IncludeDataFiles.Concat(ChangedFiles.Where(file => IsMatchWildCard(IncludeWildCard, file.ObjFileInfo.Extension)));
                                     }
                                     else if (ObjProfile.FileMask.Mode == "Exclude Selected")
                                     {
-                                        ExcludeDataFiles = Files1.Where(file => !ExcludeFileExtention.Contains(file.ObjFileInfo.Extension, StringComparer.OrdinalIgnoreCase));
+                                        ExcludeDataFiles = ChangedFiles.Where(file => !ExcludeFileExtention.Contains(file.ObjFileInfo.Extension, StringComparer.OrdinalIgnoreCase));
                                         IncludeDataFiles = ExcludeDataFiles.Where(file => !IsMatchWildCard(ExcludeWildCard, file.ObjFileInfo.Extension));
                                     }
                                     else
@@ -951,7 +951,7 @@ namespace RealTimeServer
                         }
                     }
 
-                    if (n1 == m_IFSAShareInfo.Count())
+                    if (iUnchangedShareCount == m_IFSAShareInfo.Count())
                     {
                         int IntervalTime = 60000;
                         WriteErrorLog("If no any changes occure at any Share of FSA then we wait for 1 minute", "", m_LogFolderpath);
@@ -1251,8 +1251,8 @@ namespace RealTimeServer
 
                                 m_PInvokeWin32Api.WriteAlternateStream(objFileInfo.ObjFileInfo.FullName, "DATE_SIZE", strExtendAttribute);
 
-                                DateTime dCurretTime = DateTime.Now;
-                                string dLastModificationTimeStamp = dCurretTime.ToString("MM") + "/" + dCurretTime.ToString("dd") + "/" + dCurretTime.ToString("yyyy") + " " + dCurretTime.ToString("HH") + ":" + dCurretTime.ToString("mm") + ":" + dCurretTime.ToString("ss");
+                                DateTime dCurrentTime = DateTime.Now;
+                                string dLastModificationTimeStamp = dCurrentTime.ToString("MM") + "/" + dCurrentTime.ToString("dd") + "/" + dCurrentTime.ToString("yyyy") + " " + dCurrentTime.ToString("HH") + ":" + dCurrentTime.ToString("mm") + ":" + dCurrentTime.ToString("ss");
 
                                 m_PInvokeWin32Api.WriteAlternateStream(objFileInfo.ObjFileInfo.FullName, "ct", dLastModificationTimeStamp);
 
@@ -1270,7 +1270,7 @@ namespace RealTimeServer
                                 }
 
                                 string FSClassifiedId = "{0}_{1}_{2}_{3}_{4}_{5}_{6}";
-                                string scannedDateTime = string.Format(FSClassifiedId, dCurretTime.ToString("yyyy"), dCurretTime.ToString("MM"), dCurretTime.ToString("dd"), dCurretTime.ToString("HH"), dCurretTime.ToString("mm"), dCurretTime.ToString("ss"), dCurretTime.ToString("tt"));
+                                string scannedDateTime = string.Format(FSClassifiedId, dCurrentTime.ToString("yyyy"), dCurrentTime.ToString("MM"), dCurrentTime.ToString("dd"), dCurrentTime.ToString("HH"), dCurrentTime.ToString("mm"), dCurrentTime.ToString("ss"), dCurrentTime.ToString("tt"));
 
                                 DateTime LastAccessTimeNew = File.GetLastAccessTimeUtc(objFileInfo.ObjFileInfo.FullName);
                                 string LogTimeStamp = string.Empty;
@@ -1837,12 +1837,12 @@ namespace RealTimeServer
         {
             ZipArchive archive = ZipFile.OpenRead(filePath);
 
-            IEnumerable<ZipArchiveEntry> list3 = from b in archive.Entries
+            IEnumerable<ZipArchiveEntry> worksheetEntries = from b in archive.Entries
                                                  where (b.FullName.Contains("xl/worksheets") && b.FullName.EndsWith(".xml"))
                                                  select b;
             try
             {
-                foreach (ZipArchiveEntry entry in list3)
+                foreach (ZipArchiveEntry entry in worksheetEntries)
                 {
                     Stream stream = entry.Open();
                     XmlTextReader oReader = new XmlTextReader(stream);
@@ -1866,11 +1866,11 @@ namespace RealTimeServer
 
                 archive.Dispose();
                 archive = ZipFile.OpenRead(filePath);
-                IEnumerable<ZipArchiveEntry> list1 = archive.Entries.Where(b => b.FullName == loc);
+                IEnumerable<ZipArchiveEntry> sharedStringsEntries = archive.Entries.Where(b => b.FullName == loc);
 
-                if (list1.Count() == 1)
+                if (sharedStringsEntries.Count() == 1)
                 {
-                    Stream stream = list1.First().Open();
+                    Stream stream = sharedStringsEntries.First().Open();
                     XmlTextReader oReader = new XmlTextReader(stream);
 
                     //Fetch all the FileName nodes : XmlDocument
@@ -1899,13 +1899,13 @@ namespace RealTimeServer
         private void ParseData(string filePath, string loc, List<Pattern> IRegexProfileCollection, List<Pattern> IStringProfileCollection, List<Pattern> ICaseStringProfileCollection, ref int[] iMatchCount, ref ErrorDetail ObjErrorDetails)
         {
             ZipArchive archive = ZipFile.OpenRead(filePath);
-            IEnumerable<ZipArchiveEntry> list3 = archive.Entries.Where(b => b.FullName == loc);
+            IEnumerable<ZipArchiveEntry> entries = archive.Entries.Where(b => b.FullName == loc);
 
             try
             {
-                if (list3.Count() == 1)
+                if (entries.Count() == 1)
                 {
-                    Stream stream = list3.First().Open();
+                    Stream stream = entries.First().Open();
                     XmlTextReader oReader = new XmlTextReader(stream);
 
                     //Fetch all the FileName nodes : XmlDocument
@@ -1940,13 +1940,13 @@ namespace RealTimeServer
         private void ParseDataDocx(string filePath, string loc, List<Pattern> IRegexProfileCollection, List<Pattern> IStringProfileCollection, List<Pattern> ICaseStringProfileCollection, ref int[] iMatchCount, ref ErrorDetail ObjErrorDetails)
         {
             ZipArchive archive = ZipFile.OpenRead(filePath);
-            IEnumerable<ZipArchiveEntry> list3 = archive.Entries.Where(b => b.FullName == loc);
+            IEnumerable<ZipArchiveEntry> entries = archive.Entries.Where(b => b.FullName == loc);
 
             try
             {
-                if (list3.Count() == 1)
+                if (entries.Count() == 1)
                 {
-                    Stream stream = list3.First().Open();
+                    Stream stream = entries.First().Open();
                     XmlTextReader oReader = new XmlTextReader(stream);
 
                     //Fetch all the FileName nodes : XmlDocument
@@ -1981,13 +1981,13 @@ namespace RealTimeServer
         private void ParseDataOds(string filePath, string loc, List<Pattern> IRegexProfileCollection, List<Pattern> IStringProfileCollection, List<Pattern> ICaseStringProfileCollection, ref int[] iMatchCount, ref ErrorDetail ObjErrorDetails)
         {
             ZipArchive archive = ZipFile.OpenRead(filePath);
-            IEnumerable<ZipArchiveEntry> list3 = archive.Entries.Where(b => b.FullName == loc);
+            IEnumerable<ZipArchiveEntry> entries = archive.Entries.Where(b => b.FullName == loc);
 
             try
             {
-                if (list3.Count() == 1)
+                if (entries.Count() == 1)
                 {
-                    Stream stream = list3.First().Open();
+                    Stream stream = entries.First().Open();
                     XmlTextReader oReader = new XmlTextReader(stream);
 
                     //Fetch all the FileName nodes : XmlDocument
@@ -2026,11 +2026,11 @@ namespace RealTimeServer
             {
                 //Iterate over all the entries
                 archive = ZipFile.OpenRead(strFileName);
-                var list3 = from b in archive.Entries
+                var slideEntries = from b in archive.Entries
                             where (b.FullName.Contains("ppt/slides") && b.FullName.EndsWith(".xml"))
                             select b;
 
-                foreach (ZipArchiveEntry entry in list3)
+                foreach (ZipArchiveEntry entry in slideEntries)
                 {
                     Stream stream = entry.Open();
                     XmlTextReader oReader = new XmlTextReader(stream);
@@ -2937,13 +2937,13 @@ namespace RealTimeServer
                     sqlBuilder.Password = ObjDatabaseInfo.Password;
                 }
 
-                string ConnnectionString = sqlBuilder.ConnectionString;
+                string ConnectionString = sqlBuilder.ConnectionString;
                 if (ObjDatabaseInfo.WindowsAuthentication)
                 {
-                    ConnnectionString = ConnnectionString.Replace("Integrated Security=True", "Integrated Security=SSPI");
+                    ConnectionString = ConnectionString.Replace("Integrated Security=True", "Integrated Security=SSPI");
                 }
 
-                m_CentralSqlConnection = new SqlConnection(ConnnectionString);
+                m_CentralSqlConnection = new SqlConnection(ConnectionString);
                 m_CentralSqlConnection.Open();
 
                 bStatus = true;
@@ -2980,13 +2980,13 @@ namespace RealTimeServer
                     sqlBuilder.Password = SysazoEncryption.DecryptString(ObjDatabaseInfo.Password);
                 }
 
-                string ConnnectionString = sqlBuilder.ConnectionString;
+                string ConnectionString = sqlBuilder.ConnectionString;
                 if (ObjDatabaseInfo.WindowsAuthentication)
                 {
-                    ConnnectionString = ConnnectionString.Replace("Integrated Security=True", "Integrated Security=SSPI");
+                    ConnectionString = ConnectionString.Replace("Integrated Security=True", "Integrated Security=SSPI");
                 }
 
-                m_FSASqlConnection = new SqlConnection(ConnnectionString);
+                m_FSASqlConnection = new SqlConnection(ConnectionString);
                 m_FSASqlConnection.Open();
 
                 bStatus = true;
