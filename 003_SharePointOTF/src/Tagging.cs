@@ -69,9 +69,7 @@ namespace SharePointOTF
                 context.ExecuteQuery();
                 // The stored time is ByTime as ticks: a ByTime whose Ticks are 636000000000000000
                 // is written to LSTag3 as "*636000000000000000;".
-                var bytime = objModifyDetails.ByTime;
-                var timeTicks = bytime.Ticks;
-                strLastModifyTime = timeTicks.ToString();
+                strLastModifyTime = objModifyDetails.ByTime.Ticks.ToString();
                 string StrXMLTagNamesPatterns = GetSPTag(TagValue);
                 string strTagCompliance = GetSPTag(TagCompliance);
                 string strListTitle = list.Title;
@@ -153,7 +151,7 @@ namespace SharePointOTF
             {
                 // The message names the file from strfileName, not the list, and is appended
                 // through WriteErrorLog.
-                WriteErrorLog("Error in SetTaxonomy Field on List : " + strfileName + ". Error: " + Ex.Message.ToString());
+                WriteErrorLog("Error in SetTaxonomy Field on List : " + strfileName + ". Error: " + Ex.Message);
                 System.GC.Collect();
                 return false;
             }
@@ -167,9 +165,7 @@ namespace SharePointOTF
         /// </summary>
         public long convertStringToLong(string str)
         {
-            long lngValue = 0;
-            lngValue = Convert.ToInt64(str);
-            return lngValue;
+            return Convert.ToInt64(str);
         }
 
         /// <summary>
@@ -246,7 +242,7 @@ namespace SharePointOTF
                             // Any other web error ends at once; exceptions that are not
                             // WebException reach the outer catch and come back as "Failed: Outer
                             // Exception, ...".
-                            return "Failed:" + wex.Message.ToString();
+                            return "Failed:" + wex.Message;
                         }
                     }
                 }
@@ -254,7 +250,7 @@ namespace SharePointOTF
             }
             catch (Exception Ex)
             {
-                strResult = "Failed: Outer Exception, " + Ex.Message.ToString();
+                strResult = "Failed: Outer Exception, " + Ex.Message;
             }
             return strResult;
         }
@@ -421,7 +417,7 @@ namespace SharePointOTF
                     }
                     catch (Exception Ex)
                     {
-                        ErrorString = "Failed to Add column LSTag1 Exception: " + Ex.Message.ToString();
+                        ErrorString = "Failed to Add column LSTag1 Exception: " + Ex.Message;
                         System.GC.Collect();
                         return false;
                     }
@@ -450,7 +446,7 @@ namespace SharePointOTF
                     }
                     catch (Exception Ex)
                     {
-                        ErrorString = "Failed to Add column LSTag2 Exception: " + Ex.Message.ToString();
+                        ErrorString = "Failed to Add column LSTag2 Exception: " + Ex.Message;
                         System.GC.Collect();
                         return false;
                     }
@@ -477,7 +473,7 @@ namespace SharePointOTF
                     }
                     catch (Exception Ex)
                     {
-                        ErrorString = "Failed to Add column LSTag3 Exception: " + Ex.Message.ToString();
+                        ErrorString = "Failed to Add column LSTag3 Exception: " + Ex.Message;
                         System.GC.Collect();
                         return false;
                     }
@@ -505,7 +501,7 @@ namespace SharePointOTF
                     }
                     catch (Exception Ex)
                     {
-                        ErrorString = "Failed to Add column LSTag4 Exception: " + Ex.Message.ToString();
+                        ErrorString = "Failed to Add column LSTag4 Exception: " + Ex.Message;
                         System.GC.Collect();
                         return false;
                     }
@@ -518,7 +514,7 @@ namespace SharePointOTF
             {
                 // Failures outside the per-column blocks, such as the first load, return only the
                 // exception message.
-                ErrorString = Ex.Message.ToString();
+                ErrorString = Ex.Message;
                 System.GC.Collect();
                 return false;
             }
@@ -593,12 +589,12 @@ namespace SharePointOTF
                         Guid id = System.Guid.NewGuid();
                         // Declares a hidden, unsortable, multi-line rich-text note field, so long
                         // tag strings fit and the column is kept out of forms.
-                        string strXMLFieldB = "<Field ID='{" + id.ToString() + "}' Type='Note' Name='LSTag1' StaticName='LSTag1' DisplayName='LSTag1' NumLines='6' RichText='TRUE' RichTextMode='FullHtml' IsolateStyles='TRUE' Sortable='FALSE' Hidden='TRUE' />";
+                        string strXMLField = "<Field ID='{" + id.ToString() + "}' Type='Note' Name='LSTag1' StaticName='LSTag1' DisplayName='LSTag1' NumLines='6' RichText='TRUE' RichTextMode='FullHtml' IsolateStyles='TRUE' Sortable='FALSE' Hidden='TRUE' />";
                         // The internal-name hint makes the internal name follow Name='LSTag1',
                         // which the item code addresses directly; the true flag adds it to the
                         // default view and AddToAllContentTypes adds it to every content type in
                         // the same call.
-                        web.Fields.AddFieldAsXml(strXMLFieldB, true, AddFieldOptions.AddFieldInternalNameHint | AddFieldOptions.AddToAllContentTypes);
+                        web.Fields.AddFieldAsXml(strXMLField, true, AddFieldOptions.AddFieldInternalNameHint | AddFieldOptions.AddToAllContentTypes);
                         context.RequestTimeout = (180 * 1000);
                         context.ExecuteQuery();
                     }
@@ -615,9 +611,9 @@ namespace SharePointOTF
                 {
                     try
                     {
-                        Guid id1 = System.Guid.NewGuid();
-                        string strXMLFieldC = "<Field ID='{" + id1.ToString() + "}' Type='Note' Name='LSTag2' StaticName='LSTag2' DisplayName='LSTag2' NumLines='6' RichText='TRUE' RichTextMode='FullHtml' IsolateStyles='TRUE' Sortable='FALSE' Hidden='TRUE' />";
-                        web.Fields.AddFieldAsXml(strXMLFieldC, true, AddFieldOptions.AddFieldInternalNameHint | AddFieldOptions.AddToAllContentTypes);
+                        Guid id = System.Guid.NewGuid();
+                        string strXMLField = "<Field ID='{" + id.ToString() + "}' Type='Note' Name='LSTag2' StaticName='LSTag2' DisplayName='LSTag2' NumLines='6' RichText='TRUE' RichTextMode='FullHtml' IsolateStyles='TRUE' Sortable='FALSE' Hidden='TRUE' />";
+                        web.Fields.AddFieldAsXml(strXMLField, true, AddFieldOptions.AddFieldInternalNameHint | AddFieldOptions.AddToAllContentTypes);
                         context.RequestTimeout = (180 * 1000);
                         context.ExecuteQuery();
                     }
@@ -632,9 +628,9 @@ namespace SharePointOTF
                 {
                     try
                     {
-                        Guid id2 = System.Guid.NewGuid();
-                        string strXMLFieldCMAC = "<Field ID='{" + id2.ToString() + "}' Type='Note' Name='LSTag3' StaticName='LSTag3' DisplayName='LSTag3' NumLines='6' RichText='TRUE' RichTextMode='FullHtml' IsolateStyles='TRUE' Sortable='FALSE' Hidden='TRUE' />";
-                        web.Fields.AddFieldAsXml(strXMLFieldCMAC, true, AddFieldOptions.AddFieldInternalNameHint | AddFieldOptions.AddToAllContentTypes);
+                        Guid id = System.Guid.NewGuid();
+                        string strXMLField = "<Field ID='{" + id.ToString() + "}' Type='Note' Name='LSTag3' StaticName='LSTag3' DisplayName='LSTag3' NumLines='6' RichText='TRUE' RichTextMode='FullHtml' IsolateStyles='TRUE' Sortable='FALSE' Hidden='TRUE' />";
+                        web.Fields.AddFieldAsXml(strXMLField, true, AddFieldOptions.AddFieldInternalNameHint | AddFieldOptions.AddToAllContentTypes);
                         context.RequestTimeout = (180 * 1000);
                         context.ExecuteQuery();
                     }
@@ -649,9 +645,9 @@ namespace SharePointOTF
                 {
                     try
                     {
-                        Guid id3 = System.Guid.NewGuid();
-                        string strXMLFieldCMAC = "<Field ID='{" + id3.ToString() + "}' Type='Note' Name='LSTag4' StaticName='LSTag4' DisplayName='LSTag4' NumLines='6' RichText='TRUE' RichTextMode='FullHtml' IsolateStyles='TRUE' Sortable='FALSE' Hidden='TRUE' />";
-                        web.Fields.AddFieldAsXml(strXMLFieldCMAC, true, AddFieldOptions.AddFieldInternalNameHint | AddFieldOptions.AddToAllContentTypes);
+                        Guid id = System.Guid.NewGuid();
+                        string strXMLField = "<Field ID='{" + id.ToString() + "}' Type='Note' Name='LSTag4' StaticName='LSTag4' DisplayName='LSTag4' NumLines='6' RichText='TRUE' RichTextMode='FullHtml' IsolateStyles='TRUE' Sortable='FALSE' Hidden='TRUE' />";
+                        web.Fields.AddFieldAsXml(strXMLField, true, AddFieldOptions.AddFieldInternalNameHint | AddFieldOptions.AddToAllContentTypes);
                         context.RequestTimeout = (180 * 1000);
                         context.ExecuteQuery();
                     }
@@ -668,7 +664,7 @@ namespace SharePointOTF
             }
             catch (System.Exception Ex)
             {
-                ErrorString = Ex.Message.ToString();
+                ErrorString = Ex.Message;
                 System.GC.Collect();
                 return false;
             }
@@ -687,7 +683,7 @@ namespace SharePointOTF
             {
                 FieldCollection fields = list.Fields;
                 clientContext.Load(list.Fields);
-                string Result = ExecuteQueryWithIncrementalRetry((clientContext), 5, 30000, "ListFieldExists1");
+                string Result = ExecuteQueryWithIncrementalRetry(clientContext, 5, 30000, "ListFieldExists1");
                 if (Result == "Success")
                     return fields.Any(f => f.InternalName == TagfieldNames);
                 else
@@ -727,7 +723,7 @@ namespace SharePointOTF
                 string strMatchString = string.Empty;
                 // Joins the entries in list order with no separator; an empty list gives an empty
                 // string and a null list throws in the foreach.
-                foreach (string strCompliant in (listTagString))
+                foreach (string strCompliant in listTagString)
                 {
                       strMatchString = strMatchString + strCompliant;
 
@@ -759,15 +755,15 @@ namespace SharePointOTF
                     // names, so bForDB has no effect in that case.
                     if (listTagString.Count == 1)
                     {
-                        strMatchString = (string)listTagString[0];
+                        strMatchString = listTagString[0];
                         return strMatchString;
                     }
-                    foreach (string strEssa in listTagString)
+                    foreach (string strTag in listTagString)
                     {
                         
                         // Empty entries are skipped; every other entry must be XML with a <ps>
                         // root, or the deserializer throws and the whole call returns empty.
-                        if (!string.IsNullOrEmpty(strEssa))
+                        if (!string.IsNullOrEmpty(strTag))
                         {
                             PatternSPDDCSet patternSet = null;
                             // The root override lets the serializer accept <ps> as the root
@@ -776,7 +772,7 @@ namespace SharePointOTF
                             xRoot.ElementName = "ps";
                             xRoot.IsNullable = true;
                             XmlSerializer serializer = new XmlSerializer(typeof(PatternSPDDCSet), xRoot);
-                            using (StringReader reader = new StringReader(strEssa))
+                            using (StringReader reader = new StringReader(strTag))
                             {
                                 patternSet = (PatternSPDDCSet)serializer.Deserialize(reader);
                                 foreach (PatternSPDDC pattern in patternSet.PatternsSP)
@@ -944,7 +940,7 @@ namespace SharePointOTF
             // The batch is sent even when the name did not match, and the retry result is not
             // returned, so callers get no sign of whether the clearing worked.
             context.Load(listItem);
-            ExecuteQueryWithIncrementalRetry((context), 5, 30000, "RemoveTaxonomyTag1");
+            ExecuteQueryWithIncrementalRetry(context, 5, 30000, "RemoveTaxonomyTag1");
         }
         #endregion
 
@@ -957,14 +953,14 @@ namespace SharePointOTF
         public string testTagging()
         {
             string strResult = string.Empty;
-            int count1 = 0;
+            int itemCount = 0;
             ClientContext context = null;
             try
             {
-                NetworkCredential Cred1 = new NetworkCredential("administrator", "<password>", "EXAMPLEDOMAIN");
+                NetworkCredential credential = new NetworkCredential("administrator", "<password>", "EXAMPLEDOMAIN");
                 string ssiteCollectionName = "http://sharepoint.example:1856/";
                 context = new ClientContext(ssiteCollectionName);
-                context.Credentials = Cred1;
+                context.Credentials = credential;
                 context.AuthenticationMode = ClientAuthenticationMode.Default;
                 // The handler adds its header to every request this context sends.
                 context.ExecutingWebRequest +=
@@ -973,8 +969,7 @@ namespace SharePointOTF
                 context.ExecuteQuery();
                 ListItemCollectionPosition itemPosition = null;
                 Microsoft.SharePoint.Client.List WebList = context.Web.Lists.GetByTitle("MyDoc1");
-                Microsoft.SharePoint.Client.CamlQuery camlQuery = new Microsoft.SharePoint.Client.CamlQuery();
-                camlQuery = Microsoft.SharePoint.Client.CamlQuery.CreateAllItemsQuery();
+                Microsoft.SharePoint.Client.CamlQuery camlQuery = Microsoft.SharePoint.Client.CamlQuery.CreateAllItemsQuery();
                 camlQuery.ListItemCollectionPosition = itemPosition;
                 Microsoft.SharePoint.Client.ListItemCollection items = WebList.GetItems(camlQuery);
                 context.Load(items);
@@ -996,13 +991,12 @@ namespace SharePointOTF
                         context.Load(listItem);
                         context.ExecuteQuery();
                         string siteTempFileName = listItem["FileRef"].ToString();
-                        count1 = count1 + 1;
+                        itemCount = itemCount + 1;
                         if (siteTempFileName == "MyDoc1/regex data extensions (82) - Copy/data.pages" )
                         {
                             
                             {
-                                string LsTag = (string)listItem["LSTag1"];
-                                strResult = LsTag;
+                                strResult = (string)listItem["LSTag1"];
                                 listItem.Update();
                             }
                         }
